@@ -777,13 +777,16 @@ namespace PrisaTo
                 // The match is case-sensitive, and <br> is replaced only in the two spellings
                 // listed here.
                 string modified = xmlContent
+                    .Replace("<![CDATA[", "")
+                    .Replace("]]>", "")
                     .Replace("<paragraph", "\n<paragraph")
                     .Replace("<p>", "\n")
                     .Replace("</p>", "")
                     .Replace("<br/>", "\n")
                     .Replace("<br />", "\n");
 
-                // Strips every angle-bracket tag, including XML declarations and CDATA markers.
+                // The CDATA markers went above, so their text stays. This strips every remaining
+                // angle-bracket tag, including XML declarations.
                 Regex regex = new Regex("<[^>]*>");
                 string text = regex.Replace(modified, "");
                 // Entities are decoded after the tags are stripped. A decoded "&lt;b&gt;"
