@@ -1036,8 +1036,8 @@ namespace PrisaTo
             }
             if (_wordCountText != null)
             {
-                // Only spaces, CR and LF separate words. Tabs do not: "a\tb c" counts as 2 words.
-                int words = string.IsNullOrWhiteSpace(text) ? 0 : text.Split(new char[] { ' ', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).Length;
+                // Spaces, tabs, CR and LF separate words.
+                int words = string.IsNullOrWhiteSpace(text) ? 0 : text.Split(new char[] { ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries).Length;
                 _wordCountText.Text = words.ToString();
             }
         }
