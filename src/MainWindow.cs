@@ -800,6 +800,12 @@ namespace PrisaTo
         }
 
         /// <summary>
+        /// Windows-1254, the Turkish code page that the RTF header declares and that the PDF fonts'
+        /// encoding maps to glyphs. Each character it writes is one byte.
+        /// </summary>
+        private static readonly Encoding TurkishEncoding = System.Text.CodePagesEncodingProvider.Instance.GetEncoding(1254)!;
+
+        /// <summary>
         /// Writes the text as a single page of 595 by 842 points. A bold heading goes at y=800, a
         /// subline at 770 and an empty line at 750. Body lines then step down 15 points each. Only
         /// the first page's worth of lines is kept.
@@ -818,7 +824,7 @@ namespace PrisaTo
             pdfSb.AppendLine("<< /Type /Pages /Kids [3 0 R] /Count 1 >>");
             pdfSb.AppendLine("endobj");
             pdfSb.AppendLine("3 0 obj");
-            pdfSb.AppendLine("<< /Type /Page /Parent 2 0 R /MediaBox [0 0 595 842] /Resources << /Font << /F1 << /Type /Font /Subtype /Type1 /BaseFont /Helvetica-Bold >> /F2 << /Type /Font /Subtype /Type1 /BaseFont /Helvetica >> >> >> /Contents 4 0 R >>");
+            pdfSb.AppendLine("<< /Type /Page /Parent 2 0 R /MediaBox [0 0 595 842] /Resources << /Font << /F1 << /Type /Font /Subtype /Type1 /BaseFont /Helvetica-Bold /Encoding << /Type /Encoding /BaseEncoding /WinAnsiEncoding /Differences [208 /Gbreve 221 /Idotaccent 222 /Scedilla 240 /gbreve 253 /dotlessi 254 /scedilla] >> >> /F2 << /Type /Font /Subtype /Type1 /BaseFont /Helvetica /Encoding << /Type /Encoding /BaseEncoding /WinAnsiEncoding /Differences [208 /Gbreve 221 /Idotaccent 222 /Scedilla 240 /gbreve 253 /dotlessi 254 /scedilla] >> >> >> >> /Contents 4 0 R >>");
             pdfSb.AppendLine("endobj");
 
             StringBuilder contentSb = new StringBuilder();
@@ -838,9 +844,10 @@ namespace PrisaTo
             int yPos = 730;
             foreach (string line in lines)
             {
-                // Parentheses delimit literal strings in a PDF content stream, so they are
-                // escaped. Backslashes are not escaped here.
-                string cleanLine = line.Replace("(", "\\(").Replace(")", "\\)").Trim();
+                // Parentheses delimit literal strings in a PDF content stream and a backslash
+                // starts an escape, so all three are escaped, the backslash first so that the
+                // escapes added for the parentheses are not doubled.
+                string cleanLine = line.Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)").Trim();
                 // Blank lines produce no output and do not count toward the line limit.
                 if (cleanLine.Length > 0)
                 {
@@ -853,7 +860,7 @@ namespace PrisaTo
             contentSb.AppendLine("ET");
 
             string contentStr = contentSb.ToString();
-            // The stream length is taken from the content's character count.
+            // In Windows-1254 a character is a byte, so the character count is the byte length.
             int contentLength = contentStr.Length;
             pdfSb.AppendLine("4 0 obj");
             pdfSb.AppendLine($"<< /Length {contentLength} >>");
@@ -874,7 +881,7 @@ namespace PrisaTo
             pdfSb.AppendLine("450");
             pdfSb.AppendLine("%%EOF");
 
-            File.WriteAllText(outputPath, pdfSb.ToString(), Encoding.Default);
+            File.WriteAllText(outputPath, pdfSb.ToString(), TurkishEncoding);
         }
 
         /// <summary>
@@ -899,7 +906,7 @@ namespace PrisaTo
             rtfSb.Append(escaped);
             rtfSb.Append("}");
 
-            File.WriteAllText(outputPath, rtfSb.ToString(), Encoding.Default);
+            File.WriteAllText(outputPath, rtfSb.ToString(), TurkishEncoding);
         }
 
         private void OpenUdfDialog()
@@ -1139,7 +1146,7 @@ namespace PrisaTo
                     SetStatusText("Metin olarak kaydediliyor...");
                     Log("Metin Dışa Aktarma: " + dialog.FileName);
                     // The only single-file export written as UTF-8. The PDF and RTF writers use
-                    // Encoding.Default.
+                    // Windows-1254.
                     File.WriteAllText(dialog.FileName, _documentEditor.Text, Encoding.UTF8);
                     SetStatusText("Belge başarıyla metin dosyası olarak kaydedildi.");
                     Log("Dışa Aktarma Başarılı: " + dialog.FileName);
