@@ -47,15 +47,7 @@ namespace MelrerexAppFramework
             Content = root;
 
             // Header
-            System.Windows.Controls.Border header = new System.Windows.Controls.Border
-            {
-                Background = ShellBrush("#111827"),
-                BorderBrush = ShellBrush("#1E293B"),
-                BorderThickness = new Thickness(0, 0, 0, 1),
-                Padding = new Thickness(24, 16, 24, 16)
-            };
-            System.Windows.Controls.DockPanel.SetDock(header, System.Windows.Controls.Dock.Top);
-            root.Children.Add(header);
+            System.Windows.Controls.Border header = AddShellBar(root, System.Windows.Controls.Dock.Top, new Thickness(0, 0, 0, 1), new Thickness(24, 16, 24, 16));
 
             System.Windows.Controls.StackPanel headerSp = new System.Windows.Controls.StackPanel();
             header.Child = headerSp;
@@ -81,15 +73,7 @@ namespace MelrerexAppFramework
             });
 
             // Status bar, docked first at the bottom so the activity log sits above it.
-            System.Windows.Controls.Border statusBar = new System.Windows.Controls.Border
-            {
-                Background = ShellBrush("#111827"),
-                BorderBrush = ShellBrush("#1E293B"),
-                BorderThickness = new Thickness(0, 1, 0, 0),
-                Padding = new Thickness(24, 6, 24, 6)
-            };
-            System.Windows.Controls.DockPanel.SetDock(statusBar, System.Windows.Controls.Dock.Bottom);
-            root.Children.Add(statusBar);
+            System.Windows.Controls.Border statusBar = AddShellBar(root, System.Windows.Controls.Dock.Bottom, new Thickness(0, 1, 0, 0), new Thickness(24, 6, 24, 6));
 
             _statusText = new System.Windows.Controls.TextBlock
             {
@@ -99,15 +83,7 @@ namespace MelrerexAppFramework
             statusBar.Child = _statusText;
 
             // Activity log
-            System.Windows.Controls.Border logPanel = new System.Windows.Controls.Border
-            {
-                Background = ShellBrush("#111827"),
-                BorderBrush = ShellBrush("#1E293B"),
-                BorderThickness = new Thickness(0, 1, 0, 0),
-                Padding = new Thickness(24, 10, 24, 10)
-            };
-            System.Windows.Controls.DockPanel.SetDock(logPanel, System.Windows.Controls.Dock.Bottom);
-            root.Children.Add(logPanel);
+            System.Windows.Controls.Border logPanel = AddShellBar(root, System.Windows.Controls.Dock.Bottom, new Thickness(0, 1, 0, 0), new Thickness(24, 10, 24, 10));
 
             System.Windows.Controls.StackPanel logSp = new System.Windows.Controls.StackPanel();
             logPanel.Child = logSp;
@@ -232,6 +208,24 @@ namespace MelrerexAppFramework
 
             Directory.CreateDirectory(Path.GetDirectoryName(_dataFilePath)!);
             File.WriteAllText(_dataFilePath, JsonSerializer.Serialize(_logLines));
+        }
+
+        /// <summary>
+        /// The header, the activity log and the status bar share one look; only the edge line
+        /// facing the content and the padding differ.
+        /// </summary>
+        private static System.Windows.Controls.Border AddShellBar(System.Windows.Controls.DockPanel root, System.Windows.Controls.Dock dock, Thickness borderThickness, Thickness padding)
+        {
+            System.Windows.Controls.Border bar = new System.Windows.Controls.Border
+            {
+                Background = ShellBrush("#111827"),
+                BorderBrush = ShellBrush("#1E293B"),
+                BorderThickness = borderThickness,
+                Padding = padding
+            };
+            System.Windows.Controls.DockPanel.SetDock(bar, dock);
+            root.Children.Add(bar);
+            return bar;
         }
 
         private static System.Windows.Media.Brush ShellBrush(string hex)
