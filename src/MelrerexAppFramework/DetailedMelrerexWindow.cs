@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.IO;
 using System.Text.Json;
 using System.Windows;
@@ -17,7 +17,10 @@ namespace MelrerexAppFramework
         private readonly System.Windows.Controls.ScrollViewer _contentArea;
         private readonly System.Windows.Controls.TextBlock _statusText;
         private readonly System.Windows.Controls.ListBox _logList;
-        private readonly List<string> _logLines;
+        /// <summary>
+        /// The activity log: the log panel shows this list and the data file stores it.
+        /// </summary>
+        private readonly ObservableCollection<string> _logLines;
         private readonly string _dataFilePath;
 
         /// <summary>
@@ -40,8 +43,8 @@ namespace MelrerexAppFramework
             _dataFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), definition.AppName, definition.DataFileName);
             // A missing file means nothing was logged yet.
             _logLines = File.Exists(_dataFilePath)
-                ? JsonSerializer.Deserialize<List<string>>(File.ReadAllText(_dataFilePath)) ?? new List<string>()
-                : new List<string>();
+                ? JsonSerializer.Deserialize<ObservableCollection<string>>(File.ReadAllText(_dataFilePath)) ?? new ObservableCollection<string>()
+                : new ObservableCollection<string>();
 
             System.Windows.Controls.DockPanel root = new System.Windows.Controls.DockPanel();
             Content = root;
@@ -99,12 +102,9 @@ namespace MelrerexAppFramework
                 Height = 110,
                 Background = ShellBrush("#0F172A"),
                 BorderBrush = ShellBrush("#1E293B"),
-                Foreground = System.Windows.Media.Brushes.LightGray
+                Foreground = System.Windows.Media.Brushes.LightGray,
+                ItemsSource = _logLines
             };
-            foreach (string line in _logLines)
-            {
-                _logList.Items.Add(line);
-            }
             logSp.Children.Add(_logList);
 
             // Navigation
@@ -203,7 +203,6 @@ namespace MelrerexAppFramework
         {
             string line = $"[{DateTime.Now:yyyy-MM-dd HH:mm:ss}] {message}";
             _logLines.Add(line);
-            _logList.Items.Add(line);
             _logList.ScrollIntoView(line);
 
             Directory.CreateDirectory(Path.GetDirectoryName(_dataFilePath)!);
