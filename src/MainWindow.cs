@@ -57,6 +57,11 @@ namespace PrisaTo
         /// ClearBatchList is the only way to empty the list.
         /// </summary>
         private readonly System.Collections.Generic.List<string> _batchFiles = new System.Collections.Generic.List<string>();
+        /// <summary>
+        /// True while a batch run converts, so that a second start does not write the same outputs
+        /// at the same time.
+        /// </summary>
+        private bool _batchRunning;
 
         public MainWindow()
             : base(BuildDefinition())
@@ -388,7 +393,10 @@ namespace PrisaTo
                 Padding = new Thickness(12),
                 Background = ParseBrush("#0F172A"),
                 Foreground = System.Windows.Media.Brushes.White,
-                BorderBrush = ParseBrush("#334155")
+                BorderBrush = ParseBrush("#334155"),
+                // The search selects its match while the search box keeps focus, so the selection
+                // must show without focus too.
+                IsInactiveSelectionHighlightEnabled = true
             };
             editorSp.Children.Add(_documentEditor);
 
@@ -707,9 +715,9 @@ namespace PrisaTo
 
         /// <summary>
         /// Returns document text and never throws for unreadable input. Any failure becomes a
-        /// bracketed error message, which callers treat as ordinary text. In batch mode that
-        /// message is written to the output file and counted as a success. Files ending in .txt or
-        /// .xml are read as plain UTF-8. Everything else is opened as a zip archive.
+        /// bracketed error message starting with "[Hata:". The viewer shows it as text, and the
+        /// batch run counts it as a failure. Files ending in .txt or .xml are read as plain UTF-8.
+        /// Everything else is opened as a zip archive.
         /// </summary>
         public static string ExtractTextFromUdf(string udfPath)
         {
@@ -777,18 +785,16 @@ namespace PrisaTo
                 // The match is case-sensitive, and <br> is replaced only in the two spellings
                 // listed here.
                 string modified = xmlContent
-                    .Replace("<![CDATA[", "")
-                    .Replace("]]>", "")
                     .Replace("<paragraph", "\n<paragraph")
                     .Replace("<p>", "\n")
                     .Replace("</p>", "")
                     .Replace("<br/>", "\n")
                     .Replace("<br />", "\n");
 
-                // The CDATA markers went above, so their text stays. This strips every remaining
-                // angle-bracket tag, including XML declarations.
-                Regex regex = new Regex("<[^>]*>");
-                string text = regex.Replace(modified, "");
+                // Strips every angle-bracket tag, including XML declarations. A CDATA section is
+                // matched whole and replaced by its text, so a '<' or '>' inside it stays text.
+                Regex regex = new Regex(@"<!\[CDATA\[(.*?)\]\]>|<[^>]*>", RegexOptions.Singleline);
+                string text = regex.Replace(modified, match => match.Groups[1].Value);
                 // Entities are decoded after the tags are stripped. A decoded "&lt;b&gt;"
                 // therefore stays in the text as "<b>" instead of being removed as a tag.
                 return WebUtility.HtmlDecode(text).Trim();
@@ -817,12 +823,18 @@ namespace PrisaTo
             StringBuilder pdfSb = new StringBuilder();
             
             pdfSb.AppendLine("%PDF-1.4");
+            // The xref table below lists where each object starts. Everything before the content
+            // stream is ASCII, so the builder's length there is the byte offset.
+            int[] objectOffsets = new int[5];
+            objectOffsets[1] = pdfSb.Length;
             pdfSb.AppendLine("1 0 obj");
             pdfSb.AppendLine("<< /Type /Catalog /Pages 2 0 R >>");
             pdfSb.AppendLine("endobj");
+            objectOffsets[2] = pdfSb.Length;
             pdfSb.AppendLine("2 0 obj");
             pdfSb.AppendLine("<< /Type /Pages /Kids [3 0 R] /Count 1 >>");
             pdfSb.AppendLine("endobj");
+            objectOffsets[3] = pdfSb.Length;
             pdfSb.AppendLine("3 0 obj");
             pdfSb.AppendLine("<< /Type /Page /Parent 2 0 R /MediaBox [0 0 595 842] /Resources << /Font << /F1 << /Type /Font /Subtype /Type1 /BaseFont /Helvetica-Bold /Encoding << /Type /Encoding /BaseEncoding /WinAnsiEncoding /Differences [208 /Gbreve 221 /Idotaccent 222 /Scedilla 240 /gbreve 253 /dotlessi 254 /scedilla] >> >> /F2 << /Type /Font /Subtype /Type1 /BaseFont /Helvetica /Encoding << /Type /Encoding /BaseEncoding /WinAnsiEncoding /Differences [208 /Gbreve 221 /Idotaccent 222 /Scedilla 240 /gbreve 253 /dotlessi 254 /scedilla] >> >> >> >> /Contents 4 0 R >>");
             pdfSb.AppendLine("endobj");
@@ -862,23 +874,25 @@ namespace PrisaTo
             string contentStr = contentSb.ToString();
             // In Windows-1254 a character is a byte, so the character count is the byte length.
             int contentLength = contentStr.Length;
+            objectOffsets[4] = pdfSb.Length;
             pdfSb.AppendLine("4 0 obj");
             pdfSb.AppendLine($"<< /Length {contentLength} >>");
             pdfSb.AppendLine("stream");
             pdfSb.Append(contentStr);
             pdfSb.AppendLine("endstream");
             pdfSb.AppendLine("endobj");
+            int xrefOffset = TurkishEncoding.GetByteCount(pdfSb.ToString());
             pdfSb.AppendLine("xref");
             pdfSb.AppendLine("0 5");
             pdfSb.AppendLine("0000000000 65535 f");
-            pdfSb.AppendLine("0000000009 00000 n");
-            pdfSb.AppendLine("0000000058 00000 n");
-            pdfSb.AppendLine("0000000115 00000 n");
-            pdfSb.AppendLine("0000000320 00000 n");
+            pdfSb.AppendLine($"{objectOffsets[1]:D10} 00000 n");
+            pdfSb.AppendLine($"{objectOffsets[2]:D10} 00000 n");
+            pdfSb.AppendLine($"{objectOffsets[3]:D10} 00000 n");
+            pdfSb.AppendLine($"{objectOffsets[4]:D10} 00000 n");
             pdfSb.AppendLine("trailer");
             pdfSb.AppendLine("<< /Size 5 /Root 1 0 R >>");
             pdfSb.AppendLine("startxref");
-            pdfSb.AppendLine("450");
+            pdfSb.AppendLine(xrefOffset.ToString());
             pdfSb.AppendLine("%%EOF");
 
             File.WriteAllText(outputPath, pdfSb.ToString(), TurkishEncoding);
@@ -1025,9 +1039,8 @@ namespace PrisaTo
             int index = _documentEditor.Text.IndexOf(searchTerm, StringComparison.OrdinalIgnoreCase);
             if (index >= 0)
             {
-                // Focus is needed for the selection highlight to show while the user is typing in
-                // the search box.
-                _documentEditor.Focus();
+                // Focus stays in the search box, so the next keystroke extends the search term
+                // instead of replacing the selected document text.
                 _documentEditor.Select(index, searchTerm.Length);
             }
         }
@@ -1244,6 +1257,9 @@ namespace PrisaTo
         /// </summary>
         private async Task RunBatchConversionAsync()
         {
+            // The status bar already tells that a run is going on.
+            if (_batchRunning) return;
+
             if (_batchFiles.Count == 0)
             {
                 System.Windows.MessageBox.Show("Lütfen dönüştürülecek UDF dosyalarını seçin.", "Hata", MessageBoxButton.OK, MessageBoxImage.Warning);
@@ -1274,15 +1290,20 @@ namespace PrisaTo
             int failCount = 0;
 
             // The loop runs on a worker thread, so every log call marshals to the UI. The counters
-            // are read only after the await, once the loop has finished.
+            // are read only after the await, once the loop has finished. It walks a copy of the
+            // queue, which the user may add to or clear meanwhile.
+            _batchRunning = true;
+            string[] files = _batchFiles.ToArray();
             await Task.Run(() =>
             {
-                foreach (string udfPath in _batchFiles)
+                foreach (string udfPath in files)
                 {
                     try
                     {
                         AppendBatchLog($"Okunuyor: {Path.GetFileName(udfPath)}");
                         string text = ExtractTextFromUdf(udfPath);
+                        // A failed read is not written out as if it were the document.
+                        if (text.StartsWith("[Hata:")) throw new InvalidDataException(text);
 
                         // The output name keeps the input stem and uses the format tag as its
                         // extension. Two inputs with the same file name in different folders map
@@ -1305,8 +1326,7 @@ namespace PrisaTo
                         }
 
                         AppendBatchLog($"✔ Başarılı: {outputName}");
-                        // Counted only when no exception was thrown. Text returned from a failed
-                        // read still counts as a success.
+                        // Counted only when no exception was thrown.
                         successCount++;
                     }
                     catch (Exception ex)
@@ -1316,6 +1336,7 @@ namespace PrisaTo
                     }
                 }
             });
+            _batchRunning = false;
 
             // These run on the UI thread again after the await, so the status and the message box
             // need no marshalling.
