@@ -823,8 +823,8 @@ namespace PrisaTo
             StringBuilder pdfSb = new StringBuilder();
             
             pdfSb.AppendLine("%PDF-1.4");
-            // The xref table below lists where each object starts. Everything before the content
-            // stream is ASCII, so the builder's length there is the byte offset.
+            // The xref table below lists where each object starts. In Windows-1254 a character is a
+            // byte, so the builder's length is the byte offset.
             int[] objectOffsets = new int[5];
             objectOffsets[1] = pdfSb.Length;
             pdfSb.AppendLine("1 0 obj");
@@ -881,7 +881,7 @@ namespace PrisaTo
             pdfSb.Append(contentStr);
             pdfSb.AppendLine("endstream");
             pdfSb.AppendLine("endobj");
-            int xrefOffset = TurkishEncoding.GetByteCount(pdfSb.ToString());
+            int xrefOffset = pdfSb.Length;
             pdfSb.AppendLine("xref");
             pdfSb.AppendLine("0 5");
             pdfSb.AppendLine("0000000000 65535 f");
