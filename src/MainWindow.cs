@@ -816,7 +816,7 @@ namespace PrisaTo
         /// subline at 770 and an empty line at 750. Body lines then step down 15 points each. Only
         /// the first page's worth of lines is kept.
         /// </summary>
-        private static void ExportToPdfSimulated(string text, string outputPath)
+        private static void ExportToPdf(string text, string outputPath)
         {
             // Splitting on '\n' alone leaves any '\r' at the line end. The Trim below removes it.
             string[] lines = text.Split('\n');
@@ -1089,7 +1089,7 @@ namespace PrisaTo
                     Log("PDF Dışa Aktarma: " + dialog.FileName);
                     // Any exception from writing is shown to the user and not logged. The status
                     // text then keeps showing the in-progress message.
-                    ExportToPdfSimulated(_documentEditor.Text, dialog.FileName);
+                    ExportToPdf(_documentEditor.Text, dialog.FileName);
                     SetStatusText("Belge başarıyla PDF formatına dönüştürüldü.");
                     Log("Dönüşüm Başarılı: " + dialog.FileName);
                     System.Windows.MessageBox.Show("UDF belgesi başarıyla PDF formatına dönüştürüldü!", "Başarılı", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -1314,7 +1314,7 @@ namespace PrisaTo
                         AppendBatchLog($"Dönüştürülüyor -> {outputName}");
                         if (format == "pdf")
                         {
-                            ExportToPdfSimulated(text, outputPath);
+                            ExportToPdf(text, outputPath);
                         }
                         else if (format == "docx")
                         {
