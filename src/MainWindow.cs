@@ -863,7 +863,7 @@ namespace PrisaTo
                 // Blank lines produce no output and do not count toward the line limit.
                 if (cleanLine.Length > 0)
                 {
-                    contentSb.AppendLine($"0 -15 Td");
+                    contentSb.AppendLine("0 -15 Td");
                     contentSb.AppendLine($"({cleanLine}) Tj");
                     yPos -= 15;
                     if (yPos < 50) break;
